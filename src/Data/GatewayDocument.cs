@@ -1,0 +1,40 @@
+using Nortaza.Gateway;
+using Nortaza.Gateway.OneWire.Modbus.Interpreted;
+using EnOceanTools.Data;
+
+namespace OneWireTool.Data
+{
+    public class GatewayDocument : Document<IInterpretedOneWireModbusGateway>
+    {
+        public GatewayDocument()
+            : base(new GatewayFactory().CreateInterpretedOneWireModbus(null))
+        {
+            Initialize();
+        }
+
+        public GatewayDocument(IInterpretedOneWireModbusGateway content)
+            : base(content)
+        {
+            Initialize();
+        }
+
+        public GatewayDocument(string fileName, IInterpretedOneWireModbusGateway content)
+            : base(content)
+        {
+            Initialize();
+        }
+
+        public override bool HasChanges { get; protected set; }
+
+        protected void Initialize()
+        {
+            Content.DataRefreshed += (s, e) =>
+            {
+                if (e.EventType == DataRefreshedType.AllConfiguration)
+                {
+                    HasChanges = true;
+                }
+            };
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Nortaza.Gateway;
+using Nortaza.Gateway.OneWire.Modbus.Interpreted;
+using EnOceanTools.Data;
+using EnOceanTools.Data.Generic;
+
+namespace OneWireTool.Data
+{
+    public class GatewayDocumentContainer : DocumentContainer<IInterpretedOneWireModbusGateway>
+    {
+        public GatewayDocumentContainer(IDocument<IInterpretedOneWireModbusGateway> document)
+            : base(document) { }
+    }
+}
