@@ -4,7 +4,7 @@ using System.Windows.Data;
 using System.Windows.Media.Imaging;
 using System.Windows;
 using System.Windows.Media;
-using Nortaza.Gateway.OneWire.Modbus.Interpreted;
+using Firvena.Gateway.OneWire.Modbus.Interpreted;
 using System.Globalization;
 
 namespace OneWireTool.Converters

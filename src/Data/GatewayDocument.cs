@@ -1,5 +1,5 @@
-using Nortaza.Gateway;
-using Nortaza.Gateway.OneWire.Modbus.Interpreted;
+using Firvena.Gateway;
+using Firvena.Gateway.OneWire.Modbus.Interpreted;
 using EnOceanTools.Data;
 
 namespace OneWireTool.Data

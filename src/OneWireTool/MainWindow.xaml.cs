@@ -32,7 +32,7 @@ namespace OneWireTool
 				_document = value;
 				Gateway = value.Content;
 
-				overviewVM = new LineVM(value, Line.Overview);
+				overviewVM = new LineVM(value, Line.Both);
 				line1VM = new LineVM(value, Line.Line1);
 				line2VM = new LineVM(value, Line.Line2);
 				newDeviceLine1VM = new NewDeviceVM (value, Line.Line1);
@@ -129,6 +129,7 @@ namespace OneWireTool
 		public MainWindow()
 		{
 			InitializeComponent();
+			connectionControl.Communicator = App.CurrentApp.Communicator;
 			LoadUserSettings();
 			DocumentContainer = App.CurrentApp.DefaultDocument;
 		}
@@ -719,7 +720,7 @@ namespace OneWireTool
 
 		private void CommandBindingCommSet_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			Window window = new CommSettingWindow();
+			Window window = new CommSettingWindow(App.CurrentApp.SettingsProvider);
 			window.Owner = this;
 			window.Show();
 			window.Closed += (Object d, System.EventArgs s) =>

@@ -1,7 +1,7 @@
-using Nortaza.Gateway;
+using Firvena.Gateway;
 using EnOceanTools.Data;
 using EnOceanTools.IO;
-using Nortaza.Gateway.OneWire.Modbus.Interpreted;
+using Firvena.Gateway.OneWire.Modbus.Interpreted;
 using OneWireTool.Properties;
 using UndoRedo;
 using System;
