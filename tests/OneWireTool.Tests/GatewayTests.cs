@@ -87,8 +87,10 @@ namespace OneWireTool.Tests
             var document = Connect();
             var overview = new LineVM(document, Line.Both);
             var sensor = overview.GetChannelVM(0);
+            var frost = overview.GetChannelVM(20);
             var missing = overview.GetChannelVM(21);
             sensor.RomCode = SensorA;
+            frost.RomCode = SensorC;
             missing.RomCode = SensorA;
 
             Poll(document.Content);
@@ -98,6 +100,7 @@ namespace OneWireTool.Tests
             Assert.Equal(25.0625.ToString(), sensor.V1.Interpreted);
             Assert.Equal(0x0191, sensor.V1.Raw);
             Assert.Null(sensor.V2.Interpreted);
+            Assert.Equal((-10.125).ToString(), frost.V1.Interpreted);
             Assert.Equal(ErrorCode.noDeviceFound, missing.Status);
             Assert.Equal(1, missing.ErrorCounter);
             Assert.Equal(0, sensor.ErrorCounter);
