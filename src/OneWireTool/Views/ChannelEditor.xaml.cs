@@ -17,7 +17,6 @@ namespace OneWireTool.Views
     /// </summary>
     public partial class ChannelEditor : UserControl, IChannelEditor
     {
-        private IDocument<IInterpretedOneWireModbusGateway> document;
         private LineVM channels;
         private ISelectedChannelListener selectedChannelListener;
 
@@ -33,12 +32,7 @@ namespace OneWireTool.Views
 
         public IDocument<IInterpretedOneWireModbusGateway> Document
         {
-            get => document;
-            set
-            {
-                document = value;
-                channels = new LineVM(value, Line.Both);
-            }
+            set => channels = new LineVM(value, Line.Both);
         }
 
         public ISelectedChannelListener SelectedChannelListener
