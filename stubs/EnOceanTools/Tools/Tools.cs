@@ -72,16 +72,14 @@ namespace EnOceanTools
     public static class GlobalCommandHandlers
     {
         /// <summary>Reads a configuration file (XML) as an object of the given type.</summary>
-        public static ConfigurationFile OpenFile(string fileName, Type type)
-        {
-            using (var stream = File.OpenRead(fileName))
-                return new ConfigurationFile(new XmlSerializer(type).Deserialize(stream));
-        }
+        public static ConfigurationFile OpenFile(string fileName, Type type) => Read(File.OpenRead(fileName), type);
 
         /// <summary>Reads a configuration file (XML) from a pack URI resource as an object of the given type.</summary>
-        public static ConfigurationFile OpenFileResource(Uri uri, Type type)
+        public static ConfigurationFile OpenFileResource(Uri uri, Type type) => Read(Application.GetResourceStream(uri).Stream, type);
+
+        private static ConfigurationFile Read(Stream stream, Type type)
         {
-            using (var stream = Application.GetResourceStream(uri).Stream)
+            using (stream)
                 return new ConfigurationFile(new XmlSerializer(type).Deserialize(stream));
         }
 
