@@ -363,7 +363,7 @@ namespace OneWireTool
 
 		private void CommandBindingUpdatePorts_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			if (sender != e.OriginalSource)
+			if (e.OriginalSource == connectionControl)
 				return;
 			CustomCommands.UpdatePorts.Execute(null, connectionControl);
 		}
