@@ -2,6 +2,7 @@
 // the real one: it keeps a configuration of its own and has three DS18B20 sensors, two on Line 1 and
 // one on Line 2, each with a fixed raw reading.
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using Firvena.Gateway.OneWire.Modbus.Interpreted;
 
@@ -29,6 +30,7 @@ namespace Firvena.Gateway.OneWire.Modbus
             if (sensor.RomCode == null)
             {
                 channel.Status = ErrorCode.noDeviceFound;
+                Trace.WriteLine(string.Format("Channel {0}: no device found with ROM code {1}", chNum, channel.RomCode));
                 errorCounters[chNum]++;
             }
             else
@@ -62,6 +64,7 @@ namespace Firvena.Gateway.OneWire.Modbus
                     found[firstRow + i].RomCode = i < result.Count ? result[i] : RomCode.Min;
             }
             newDevice.CommandResult = result.Count > 0 ? ErrorCode.noError : ErrorCode.noDeviceFound;
+            Trace.WriteLine(string.Format("{0} new device: {1}", line, newDevice));
             newDevice.Command = Command.None;
         }
 

@@ -1,6 +1,7 @@
 // Replacement of the maker's gateway library (Firvena.Gateway), written from the calls of OneWire Tool.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO.Ports;
 using System.Linq;
 using System.Threading;
@@ -115,6 +116,7 @@ namespace Firvena.Gateway.OneWire.Modbus
                 SWVersion = device.Config.SWVersion;
                 HWVersion = device.Config.HWVersion;
                 configToWrite = false;
+                Trace.WriteLine(string.Format("Configuration read from the device: SW version {0:X4}, HW version {1:X4}, {2} channels set", SWVersion, HWVersion, Channels.Count(ch => !ch.IsEmpty)));
             }
             Raise(DataRefreshedType.AllConfiguration);
             Raise(DataRefreshedType.Incoming);
@@ -156,6 +158,7 @@ namespace Firvena.Gateway.OneWire.Modbus
         {
             configToWrite = false;
             device.Config.CopyConfigFrom(this);
+            Trace.WriteLine(string.Format("Configuration written to the device: {0} channels set", Channels.Count(ch => !ch.IsEmpty)));
         }
 
         // One round: the configuration's changes go to the device, then the volatile data are read.

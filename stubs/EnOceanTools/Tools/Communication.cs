@@ -3,6 +3,7 @@
 // it to its own gateway device stand-in, whatever port the settings name.
 using System;
 using System.Configuration;
+using System.Diagnostics;
 using Firvena.Gateway.OneWire.Modbus;
 
 namespace EnOceanTools.Communication
@@ -29,7 +30,17 @@ namespace EnOceanTools.Communication
 
         internal GatewayDevice Device => IsConnected ? device : throw new InvalidOperationException("The gateway is not connected.");
 
-        public void Connect() => IsConnected = true;
-        public void Disconnect() => IsConnected = false;
+        public void Connect()
+        {
+            Trace.WriteLine(string.Format("Connecting: port {0}, baud rate {1}, parity {2}, stop bits {3}, slave address {4}",
+                Settings["PortName"], Settings["BaudRate"], Settings["Parity"], Settings["StopBits"], Settings["SlaveAddress"]));
+            IsConnected = true;
+        }
+
+        public void Disconnect()
+        {
+            Trace.WriteLine("Disconnected");
+            IsConnected = false;
+        }
     }
 }
