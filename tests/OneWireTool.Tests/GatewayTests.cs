@@ -1,5 +1,7 @@
 using System;
+using System.Configuration;
 using System.IO;
+using System.IO.Ports;
 using System.Threading;
 using System.Threading.Tasks;
 using EnOceanTools;
@@ -22,7 +24,22 @@ namespace OneWireTool.Tests
         private const string SensorB = "28A23C440700001D";
         private const string SensorC = "280E91450700006C";
 
-        private readonly ModbusRTUCommunicator communicator = new ModbusRTUCommunicator(new Settings());
+        private readonly ModbusRTUCommunicator communicator = new ModbusRTUCommunicator(new CommunicationSettings());
+
+        // the communication settings of the program's Settings, without its window layouts, whose WPF types net10.0 cannot load
+        private sealed class CommunicationSettings : ApplicationSettingsBase
+        {
+            [UserScopedSetting, DefaultSettingValue("COM1")]
+            public string PortName => (string)this[nameof(PortName)];
+            [UserScopedSetting, DefaultSettingValue("19200")]
+            public int BaudRate => (int)this[nameof(BaudRate)];
+            [UserScopedSetting, DefaultSettingValue("Even")]
+            public Parity Parity => (Parity)this[nameof(Parity)];
+            [UserScopedSetting, DefaultSettingValue("One")]
+            public StopBits StopBits => (StopBits)this[nameof(StopBits)];
+            [UserScopedSetting, DefaultSettingValue("1")]
+            public byte SlaveAddress => (byte)this[nameof(SlaveAddress)];
+        }
 
         // as MainWindow's Connect: connect, then read the gateway's configuration
         private GatewayDocument Connect()

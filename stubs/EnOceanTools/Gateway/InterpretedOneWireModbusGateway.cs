@@ -116,7 +116,7 @@ namespace Firvena.Gateway.OneWire.Modbus
                 SWVersion = device.Config.SWVersion;
                 HWVersion = device.Config.HWVersion;
                 configToWrite = false;
-                Trace.WriteLine(string.Format("Configuration read from the device: SW version {0:X4}, HW version {1:X4}, {2} channels set", SWVersion, HWVersion, Channels.Count(ch => !ch.IsEmpty)));
+                Trace.WriteLine(string.Format("Configuration read from the device: SW version {0:X4}, HW version {1:X4}, channels set: {2}", SWVersion, HWVersion, Channels.Count(ch => !ch.IsEmpty)));
             }
             Raise(DataRefreshedType.AllConfiguration);
             Raise(DataRefreshedType.Incoming);
@@ -158,7 +158,7 @@ namespace Firvena.Gateway.OneWire.Modbus
         {
             configToWrite = false;
             device.Config.CopyConfigFrom(this);
-            Trace.WriteLine(string.Format("Configuration written to the device: {0} channels set", Channels.Count(ch => !ch.IsEmpty)));
+            Trace.WriteLine(string.Format("Configuration written to the device, channels set: {0}", Channels.Count(ch => !ch.IsEmpty)));
         }
 
         // One round: the configuration's changes go to the device, then the volatile data are read.
