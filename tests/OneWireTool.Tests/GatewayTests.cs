@@ -11,7 +11,6 @@ using Firvena.Gateway.EnOcean.Modbus.DataInterpretation;
 using Firvena.Gateway.OneWire.Modbus.Interpreted;
 using OneWireTool.About;
 using OneWireTool.Data;
-using OneWireTool.Properties;
 using OneWireTool.ViewModels;
 using Xunit;
 
