@@ -169,7 +169,7 @@ namespace OneWireTool.ViewModels
         {
             List<Channel> channels;
 
-            ItemCollection displayItems = DataGrid.Items;
+            List<object> displayItems = DataGrid.Items.Cast<object>().ToList();
             int chNum = SelectedChannelListener.FirstSelectedChannel;
             int displayIndex = displayItems.IndexOf(GetChannelVM(chNum));
 
@@ -181,8 +181,6 @@ namespace OneWireTool.ViewModels
 
                 bw.DoWork += (s, e) =>
                 {
-                    isBusy = true;
-
                     var recorder = new TimeConsumingMemento<IInterpretedOneWireModbusGateway>();
 
                     document.Content.BeginUpdate();
@@ -263,6 +261,7 @@ namespace OneWireTool.ViewModels
                     e.RaiseExceptionIfNecessary();
                 };
 
+                isBusy = true;
                 bw.RunWorkerAsync();
 
             }
@@ -318,22 +317,21 @@ namespace OneWireTool.ViewModels
         private void DeleteChannels(IEnumerable<int> channels)
         {
             List<int> newSelection = new List<int>();
+            channels = channels.ToList();
 
             BackgroundWorker bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
 
             bw.DoWork += (s, e) =>
             {
-                isBusy = true;
-
                 var recorder = new TimeConsumingMemento<IInterpretedOneWireModbusGateway>();
 
                 document.Content.BeginUpdate();
                 try
                 {
                     int progress = 0;
-                    int total = SelectedChannelListener.Count;
+                    int total = channels.Count();
 
-                    foreach (var ch in OrderByDisplayIndex(SelectedChannelListener.SelectedChannels))
+                    foreach (var ch in channels)
                     {
                         if (!GetChannelVM(ch).IsEmpty)
                         {
@@ -401,6 +399,7 @@ namespace OneWireTool.ViewModels
                 e.RaiseExceptionIfNecessary();
             };
 
+            isBusy = true;
             bw.RunWorkerAsync();
         }
         private IEnumerable<int> OrderByDisplayIndex(IEnumerable<int> channels)
