@@ -82,6 +82,11 @@ namespace OneWireTool.Views
                 ContentControl_NewDevice.Content = value;
                 if (value is NewDeviceViewer newDevView)
                     SetNewDeviceVM(newDevView.NewDeviceVM);
+                else if (newDeviceVM != null)
+                {
+                    newDeviceVM.NewDeviceFound -= NewDeviceFound;
+                    newDeviceVM = null;
+                }
                 if (value != null)
                 {
                     expand_NewDevice.Visibility = Visibility.Visible;
