@@ -21,8 +21,11 @@ namespace OneWireTool.Data
         public GatewayDocument(string fileName, IInterpretedOneWireModbusGateway content)
             : base(content)
         {
+            FileName = fileName;
             Initialize();
         }
+
+        public string FileName { get; }
 
         public override bool HasChanges { get; protected set; }
 

@@ -10,6 +10,7 @@ using OneWireTool.Views;
 using Microsoft.Win32;
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -90,6 +91,7 @@ namespace OneWireTool
 		{
 			get { return _documentContainer; }
 			set {
+				_documentContainer = value;
 				if (value.Document is GatewayDocument doc)
 					Document = doc;
 			}
@@ -506,11 +508,14 @@ namespace OneWireTool
 
 		private void CommandBindingSaveFile_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			string fileName = null;
+			string fileName = Document.FileName;
 			try
 			{
-				if (fileName != null)
+				if (File.Exists(fileName))
+				{
 					DoSave();
+					return;
+				}
 
 				var saveFileDialog = new SaveFileDialog
 				{
@@ -581,8 +586,9 @@ namespace OneWireTool
 			var bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
 			if (Document.UndoRedoHistory.PeekUndo() is IHaveProgressInfo sender1)
 				sender1.ProgressChanged += (ss, ee) => { bw.ReportProgress(ee.ProgressInfo.Percentage, ee.ProgressInfo); ee.Cancel = bw.CancellationPending; };
-			bw.DoWork += (ss, ee) => { try { isBusy = true; Document.Content.BeginUpdate(); Document.UndoRedoHistory.Undo(); } finally { Document.Content.EndUpdate(); } };
+			bw.DoWork += (ss, ee) => { try { Document.Content.BeginUpdate(); Document.UndoRedoHistory.Undo(); } finally { Document.Content.EndUpdate(); } };
 			bw.RunWorkerCompleted += (ss, ee) => { isBusy = false; CommandManager.InvalidateRequerySuggested(); ee.RaiseExceptionIfNecessary(); };
+			isBusy = true;
 			bw.RunWorkerAsync();
 		}
 
@@ -597,8 +603,9 @@ namespace OneWireTool
 			var bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
 			if (Document.UndoRedoHistory.PeekRedo() is IHaveProgressInfo sender1)
 				sender1.ProgressChanged += (ss, ee) => { bw.ReportProgress(ee.ProgressInfo.Percentage, ee.ProgressInfo); ee.Cancel = bw.CancellationPending; };
-			bw.DoWork += (ss, ee) => { try { isBusy = true; Document.Content.BeginUpdate(); Document.UndoRedoHistory.Redo(); } catch(Exception ex) {ee.Result = WorkerResult.CreateException(ex); throw; } finally { Document.Content.EndUpdate(); } ee.Result = WorkerResult.Null; };
+			bw.DoWork += (ss, ee) => { try { Document.Content.BeginUpdate(); Document.UndoRedoHistory.Redo(); } catch(Exception ex) {ee.Result = WorkerResult.CreateException(ex); return; } finally { Document.Content.EndUpdate(); } ee.Result = WorkerResult.Null; };
 			bw.RunWorkerCompleted += (ss, ee) => { isBusy = false; CommandManager.InvalidateRequerySuggested(); (ee.Result as WorkerResult).RaiseExceptionIfNecessary(); };
+			isBusy = true;
 			bw.RunWorkerAsync();
 		}
 
@@ -751,8 +758,8 @@ namespace OneWireTool
 				// call firmware loader application
 				var sParam = App.CurrentApp.SettingsProvider;
 				var strParam = sParam.PortName + " " + sParam.BaudRate + " " + (int)sParam.Parity + " " + (int)sParam.StopBits + " " + sParam.SlaveAddress;
-				Process p = Process.Start(ExportResources.FirmwareLoaderFilePath, strParam);
-				p.WaitForExit();
+				using (Process p = Process.Start(ExportResources.FirmwareLoaderFilePath, strParam))
+					p.WaitForExit();
 			}
 			catch (Exception ex)
 			{
