@@ -114,7 +114,7 @@ namespace OneWireTool.ViewModels
             {
                 int chNum = SelectedChannelListener.FirstSelectedChannel;
 
-                return (!isBusy && chNum > -1 && EnOceanTools.IO.ClipboardXml.CanPaste());
+                return (!isBusy && IsChannelWithinBounds(chNum) && EnOceanTools.IO.ClipboardXml.CanPaste());
             }
         }
         public bool CanCut
@@ -404,7 +404,7 @@ namespace OneWireTool.ViewModels
         }
         private IEnumerable<int> OrderByDisplayIndex(IEnumerable<int> channels)
         {
-            return channels.OrderBy(chNum => DataGrid.Items.IndexOf(GetChannelVM(chNum)));
+            return channels.Where(IsChannelWithinBounds).OrderBy(chNum => DataGrid.Items.IndexOf(GetChannelVM(chNum)));
         }
 
         private IMemento<IInterpretedOneWireModbusGateway> GetChannelMemento(int chNum)
