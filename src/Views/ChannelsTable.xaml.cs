@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 
-// ReSharper disable once CheckNamespace
 namespace OneWireTool.Views
 {
     public partial class ChannelsTable : UserControl

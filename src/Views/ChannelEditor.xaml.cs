@@ -8,7 +8,6 @@ using Firvena.Gateway;
 using Firvena.Gateway.OneWire.Modbus.Interpreted;
 using OneWireTool.ViewModels;
 
-// ReSharper disable once CheckNamespace
 namespace OneWireTool.Views
 {
     /// <summary>

@@ -5,7 +5,6 @@ using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using System.ComponentModel;
 
-// ReSharper disable once CheckNamespace
 namespace OneWireTool.Views
 {
     public partial class ChannelPanel : UserControl, INotifyPropertyChanged

@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using OneWireTool.ViewModels;
 
-// ReSharper disable once CheckNamespace
 namespace OneWireTool.Views
 {
     /// <summary>The selected channel's five values.</summary>
