@@ -20,7 +20,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.ComponentModel;
 using Firvena.Gateway.OneWire.Modbus.Interpreted;
-using ExportResources = OneWireTool.Properties.Resources;
+using AppResources = OneWireTool.Properties.Resources;
 
 namespace OneWireTool
 {
@@ -38,11 +38,11 @@ namespace OneWireTool
 				line2VM = new LineVM(value, Line.Line2);
 				newDeviceLine1VM = new NewDeviceVM (value, Line.Line1);
 				newDeviceLine2VM = new NewDeviceVM (value, Line.Line2);
-				gatewaySettingsVM = new GatewaySettingsOverview ();
-				gatewaySettingsVM.Document = value;
+				gatewaySettingsOverview = new GatewaySettingsOverview ();
+				gatewaySettingsOverview.Document = value;
 				channelInterpreterVM = new ChannelInterpreterVM(value, overviewVM);
 
-				NewDeviceUserControl.Gateway = value.Content;
+				channelPanel.Gateway = value.Content;
 				channelEditor = new ChannelEditor ();
 				channelEditor.Document = value;
 
@@ -51,7 +51,7 @@ namespace OneWireTool
 				ChannelsTable_Line2.Content = new ChannelsTable(line2VM);
 				ChannelsTable_NewDeviceLine1.Content = new NewDeviceTable (newDeviceLine1VM);
 				ChannelsTable_NewDeviceLine2.Content = new NewDeviceTable (newDeviceLine2VM);
-				GatewaySettings.Content = gatewaySettingsVM;
+				GatewaySettings.Content = gatewaySettingsOverview;
 
 				newDeviceLine1Viewer = new NewDeviceViewer (newDeviceLine1VM);
 				newDeviceLine2Viewer = new NewDeviceViewer (newDeviceLine2VM);
@@ -65,7 +65,7 @@ namespace OneWireTool
 
 				channelListener = new SelectedChannelListener ();
 				channelListener.SelectionChanged += ChannelListener_SelectionChanged;
-				NewDeviceUserControl.SelectedChannelListener = channelListener;
+				channelPanel.SelectedChannelListener = channelListener;
 				channelEditor.SelectedChannelListener = channelListener;
 				channelInterpreterVM.SelectedChannelListener = channelListener;
 				overviewVM.SelectedChannelListener = channelListener;
@@ -109,7 +109,7 @@ namespace OneWireTool
 		LineVM line2VM;
 		NewDeviceVM newDeviceLine1VM;
 		NewDeviceVM newDeviceLine2VM;
-		GatewaySettingsOverview gatewaySettingsVM;
+		GatewaySettingsOverview gatewaySettingsOverview;
 		ChannelInterpreterVM channelInterpreterVM;
 		ChannelEditor channelEditor;
 		ChannelInterpreter channelInterpreter;
@@ -182,26 +182,26 @@ namespace OneWireTool
 			switch (tabControl.SelectedIndex)
 			{
 				case 0:
-					NewDeviceUserControl.NewDeviceView = newDeviceViewerInOverview;
-					NewDeviceUserControl.ConfigurerView = channelEditor;
-					NewDeviceUserControl.InterpreterView = channelInterpreter;
+					channelPanel.NewDeviceView = newDeviceViewerInOverview;
+					channelPanel.ConfigurerView = channelEditor;
+					channelPanel.InterpreterView = channelInterpreter;
 					editingTarget = overviewVM;
 					break;
 				case 1:
-					NewDeviceUserControl.NewDeviceView = newDeviceLine1Viewer;
-					NewDeviceUserControl.ConfigurerView = channelEditor;
-					NewDeviceUserControl.InterpreterView = channelInterpreter;
+					channelPanel.NewDeviceView = newDeviceLine1Viewer;
+					channelPanel.ConfigurerView = channelEditor;
+					channelPanel.InterpreterView = channelInterpreter;
 					editingTarget = line1VM;
 					break;
 				case 2:
-					NewDeviceUserControl.NewDeviceView = newDeviceLine2Viewer;
-					NewDeviceUserControl.ConfigurerView = channelEditor;
-					NewDeviceUserControl.InterpreterView = channelInterpreter;
+					channelPanel.NewDeviceView = newDeviceLine2Viewer;
+					channelPanel.ConfigurerView = channelEditor;
+					channelPanel.InterpreterView = channelInterpreter;
 					editingTarget = line2VM;
 					break;
 				default:
-					NewDeviceUserControl.ConfigurerView = null;
-					NewDeviceUserControl.InterpreterView = null;
+					channelPanel.ConfigurerView = null;
+					channelPanel.InterpreterView = null;
 					editingTarget = NullEditingTarget.Instance;
 					break;
 			}
@@ -231,9 +231,9 @@ namespace OneWireTool
 			SetGridColWidth(window.grid_Main, window.ConfigurationArea, s.EditorSplit1_2);
 			window.col0_NewDevice1.Width = s.EditorSplit2_1;
 			window.col2_NewDevice1.Width = s.EditorSplit2_2;
-			window.NewDeviceUserControl.expand_NewDevice.IsExpanded = s.EditorExpander1;
-			window.NewDeviceUserControl.expand_Configurer.IsExpanded = s.EditorExpander2;
-			window.NewDeviceUserControl.expand_Interpreter.IsExpanded = s.EditorExpander3;
+			window.channelPanel.expand_NewDevice.IsExpanded = s.EditorExpander1;
+			window.channelPanel.expand_Configurer.IsExpanded = s.EditorExpander2;
+			window.channelPanel.expand_Interpreter.IsExpanded = s.EditorExpander3;
 		}
 
 		// Stores the relevant settings of this editor.
@@ -254,9 +254,9 @@ namespace OneWireTool
 			s.EditorSplit2_1 = window.col0_NewDevice1.Width;
 			s.EditorSplit2_2 = window.col2_NewDevice1.Width;
 
-			s.EditorExpander1 = window.NewDeviceUserControl.expand_NewDevice.IsExpanded;
-			s.EditorExpander2 = window.NewDeviceUserControl.expand_Configurer.IsExpanded;
-			s.EditorExpander3 = window.NewDeviceUserControl.expand_Interpreter.IsExpanded;
+			s.EditorExpander1 = window.channelPanel.expand_NewDevice.IsExpanded;
+			s.EditorExpander2 = window.channelPanel.expand_Configurer.IsExpanded;
+			s.EditorExpander3 = window.channelPanel.expand_Interpreter.IsExpanded;
 		}
 
 		// Applies the current user settings to this viewer.
@@ -282,9 +282,9 @@ namespace OneWireTool
 			SetGridColWidth(grid_Main, ConfigurationArea, s.MainSplit1_2);
 			col0_NewDevice1.Width = s.MainSplit2_1;
 			col2_NewDevice1.Width = s.MainSplit2_2;
-			NewDeviceUserControl.expand_NewDevice.IsExpanded = s.MainExpander1;
-			NewDeviceUserControl.expand_Configurer.IsExpanded = s.MainExpander2;
-			NewDeviceUserControl.expand_Interpreter.IsExpanded = s.MainExpander3;
+			channelPanel.expand_NewDevice.IsExpanded = s.MainExpander1;
+			channelPanel.expand_Configurer.IsExpanded = s.MainExpander2;
+			channelPanel.expand_Interpreter.IsExpanded = s.MainExpander3;
 		}
 
 		// Saves the relevant settings of this viewer.
@@ -305,9 +305,9 @@ namespace OneWireTool
 			s.MainSplit2_1 = col0_NewDevice1.Width;
 			s.MainSplit2_2 = col2_NewDevice1.Width;
 
-			s.MainExpander1 = NewDeviceUserControl.expand_NewDevice.IsExpanded;
-			s.MainExpander2 = NewDeviceUserControl.expand_Configurer.IsExpanded;
-			s.MainExpander3 = NewDeviceUserControl.expand_Interpreter.IsExpanded;
+			s.MainExpander1 = channelPanel.expand_NewDevice.IsExpanded;
+			s.MainExpander2 = channelPanel.expand_Configurer.IsExpanded;
+			s.MainExpander3 = channelPanel.expand_Interpreter.IsExpanded;
 		}
 		#endregion UserSettings
 
@@ -333,7 +333,7 @@ namespace OneWireTool
 			void SetNewDeviceViewerInOverview(NewDeviceViewer viewer)
 			{
 				newDeviceViewerInOverview = viewer;
-				NewDeviceUserControl.NewDeviceView = viewer;
+				channelPanel.NewDeviceView = viewer;
 			}
 		}
 
@@ -584,8 +584,8 @@ namespace OneWireTool
 		private void CommandBindingUndo_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
 			var bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
-			if (Document.UndoRedoHistory.PeekUndo() is IHaveProgressInfo sender1)
-				sender1.ProgressChanged += (ss, ee) => { bw.ReportProgress(ee.ProgressInfo.Percentage, ee.ProgressInfo); ee.Cancel = bw.CancellationPending; };
+			if (Document.UndoRedoHistory.PeekUndo() is IHaveProgressInfo progressSource)
+				progressSource.ProgressChanged += (ss, ee) => { bw.ReportProgress(ee.ProgressInfo.Percentage, ee.ProgressInfo); ee.Cancel = bw.CancellationPending; };
 			bw.DoWork += (ss, ee) => { try { Document.Content.BeginUpdate(); Document.UndoRedoHistory.Undo(); } finally { Document.Content.EndUpdate(); } };
 			bw.RunWorkerCompleted += (ss, ee) => { isBusy = false; CommandManager.InvalidateRequerySuggested(); ee.RaiseExceptionIfNecessary(); };
 			isBusy = true;
@@ -601,8 +601,8 @@ namespace OneWireTool
 		private void CommandBindingRedo_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
 			var bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
-			if (Document.UndoRedoHistory.PeekRedo() is IHaveProgressInfo sender1)
-				sender1.ProgressChanged += (ss, ee) => { bw.ReportProgress(ee.ProgressInfo.Percentage, ee.ProgressInfo); ee.Cancel = bw.CancellationPending; };
+			if (Document.UndoRedoHistory.PeekRedo() is IHaveProgressInfo progressSource)
+				progressSource.ProgressChanged += (ss, ee) => { bw.ReportProgress(ee.ProgressInfo.Percentage, ee.ProgressInfo); ee.Cancel = bw.CancellationPending; };
 			bw.DoWork += (ss, ee) => { try { Document.Content.BeginUpdate(); Document.UndoRedoHistory.Redo(); } catch(Exception ex) {ee.Result = WorkerResult.CreateException(ex); return; } finally { Document.Content.EndUpdate(); } ee.Result = WorkerResult.Null; };
 			bw.RunWorkerCompleted += (ss, ee) => { isBusy = false; CommandManager.InvalidateRequerySuggested(); (ee.Result as WorkerResult).RaiseExceptionIfNecessary(); };
 			isBusy = true;
@@ -758,7 +758,7 @@ namespace OneWireTool
 				// call firmware loader application
 				var sParam = App.CurrentApp.SettingsProvider;
 				var strParam = sParam.PortName + " " + sParam.BaudRate + " " + (int)sParam.Parity + " " + (int)sParam.StopBits + " " + sParam.SlaveAddress;
-				using (Process p = Process.Start(ExportResources.FirmwareLoaderFilePath, strParam))
+				using (Process p = Process.Start(AppResources.FirmwareLoaderFilePath, strParam))
 					p.WaitForExit();
 			}
 			catch (Exception ex)
@@ -846,7 +846,7 @@ namespace OneWireTool
 
 		private void CommandBindingShowManual_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			Process.Start(ExportResources.HelpFilePath);
+			Process.Start(AppResources.HelpFilePath);
 		}
 		#endregion Command Bindings
 
@@ -859,7 +859,7 @@ namespace OneWireTool
 
 		private void MenuItemChangelog_Click(object sender, RoutedEventArgs e)
 		{
-			Process.Start(ExportResources.ChangelogFilePath);
+			Process.Start(AppResources.ChangelogFilePath);
 		}
 
 		private void MI_FlushDebugOutput_Click(object sender, RoutedEventArgs e)

@@ -40,9 +40,9 @@ namespace OneWireTool.ViewModels
             }
         }
 
-        private void SetSourceChannel(int cnNum)
+        private void SetSourceChannel(int chNum)
         {
-            ChannelVM = lineVM.ChannelVMs[cnNum];
+            ChannelVM = lineVM.ChannelVMs[chNum];
 
             this.GenerateEvent("ChannelVM");
         }

@@ -227,9 +227,9 @@ namespace OneWireTool.ViewModels
 
         private void GetDeviceTypeDescription(byte family)
         {
-            IInterpreterInstructions data = InterpreterInstructionsDatabase.GetInstructions(family);
-            Name = data.Name;
-            Description = data.Description;
+            IInterpreterInstructions instructions = InterpreterInstructionsDatabase.GetInstructions(family);
+            Name = instructions.Name;
+            Description = instructions.Description;
             GenerateEvent("Name");
             GenerateEvent("Description");
         }
