@@ -141,9 +141,7 @@ namespace OneWireTool.About
 
             if (atts.Length != 0)
             {
-                T att = (T)atts[0];
-
-                PropertyInfo pInfo = att.GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance);
+                PropertyInfo pInfo = atts[0].GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance);
 
                 if (pInfo != null)
                 {

@@ -25,8 +25,8 @@ namespace OneWireTool.Converters
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value.GetType() != typeof(Firvena.Gateway.OneWire.Modbus.Interpreted.ErrorCode))
-                throw new InvalidOperationException("The input type must be " + typeof(Firvena.Gateway.OneWire.Modbus.Interpreted.ErrorCode).FullName + " but is " + value.GetType().FullName + ".");
+            if (value.GetType() != typeof(ErrorCode))
+                throw new InvalidOperationException("The input type must be " + typeof(ErrorCode).FullName + " but is " + value.GetType().FullName + ".");
             if (targetType != typeof(Brush))
                 throw new InvalidOperationException("The target type must be " + typeof(Brush).FullName + " but is " + targetType.FullName + ".");
 

@@ -18,12 +18,12 @@ namespace OneWireTool.ViewModels
 
         public TChannel GetChannelVM(int chNum)
         {
-            if (!(this.IsChannelWithinBounds(chNum)))
+            if (!this.IsChannelWithinBounds(chNum))
             {
                 throw new ArgumentException(string.Format("The channel number {0} is out of range. It must be a number from {1} to {2}.", chNum, this._bounds.Min, this._bounds.Max), nameof(chNum));
             }
 
-            return this.ChannelVMs[(chNum - this._bounds.Min)];
+            return this.ChannelVMs[chNum - this._bounds.Min];
         }
 
         public bool IsChannelWithinBounds(int chNum) => ((chNum >= _bounds.Min) && (chNum <= _bounds.Max));

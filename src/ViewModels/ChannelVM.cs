@@ -43,8 +43,7 @@ namespace OneWireTool.ViewModels
             get => data.RomCode.ToString();
             set
             {
-                bool success = Firvena.Gateway.OneWire.Modbus.Interpreted.RomCode.TryParse(value, out RomCode romCode);
-                if (success)
+                if (Firvena.Gateway.OneWire.Modbus.Interpreted.RomCode.TryParse(value, out RomCode romCode))
                 {
                     this.document.SavePropertyMemento(d => d.Channels[this.Channel].RomCode);
                     this.data.RomCode = romCode;

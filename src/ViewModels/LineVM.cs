@@ -159,8 +159,7 @@ namespace OneWireTool.ViewModels
 
             foreach (var chNum in OrderByDisplayIndex(SelectedChannelListener.SelectedChannels))
             {
-                Channel ch = document.Content.Channels[chNum];
-                channels.Add(ch);
+                channels.Add(document.Content.Channels[chNum]);
             }
 
             EnOceanTools.IO.ClipboardXml.TrySave(channels);
@@ -277,8 +276,7 @@ namespace OneWireTool.ViewModels
             List<Channel> chLoaded = new List<Channel>();
             foreach (var chNum in channels)
             {
-                Channel ch = document.Content.Channels[chNum];
-                chLoaded.Add(ch);
+                chLoaded.Add(document.Content.Channels[chNum]);
             }
 
             if (ClipboardXml.TrySave(chLoaded))

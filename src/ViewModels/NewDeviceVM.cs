@@ -195,8 +195,7 @@ namespace OneWireTool.ViewModels
 
             foreach (var chNum in OrderByDisplayIndex(SelectedChannelListener.SelectedChannels))
             {
-                Channel ch = document.Content.FoundRomCodes[chNum].ToChannel();
-                channels.Add(ch);
+                channels.Add(document.Content.FoundRomCodes[chNum].ToChannel());
             }
 
             EnOceanTools.IO.ClipboardXml.TrySave(channels);

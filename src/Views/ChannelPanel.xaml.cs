@@ -55,8 +55,7 @@ namespace OneWireTool.Views
                 if (value != null)
                 {
                     value.SelectionChanged += ChannelListener_SelectionChange;
-                    int selChannel = value.FirstSelectedChannel;
-                    Channel = selChannel;
+                    Channel = value.FirstSelectedChannel;
                     GenerateEvent("Channel");
                 }
             }
@@ -64,8 +63,7 @@ namespace OneWireTool.Views
         private void ChannelListener_SelectionChange(object s, EventArgs e)
         {
             int selChannel = _selectedChannelListener.FirstSelectedChannel;
-            int? cur = Channel;
-            if (s == this || selChannel <= -1 || selChannel == cur)
+            if (s == this || selChannel <= -1 || selChannel == Channel)
                 return;
             Channel = selChannel;
             GenerateEvent("Channel");
@@ -187,11 +185,8 @@ namespace OneWireTool.Views
 
         private void SetEditorModeIndication(bool? isEditing)
         {
-            const bool r = true;
-            const bool l = false;
-            string str = isEditing == r ? "(Editor mode)" : (isEditing == l ? "(Display mode)" : "");
-            txtBl_ConfiguratorModeInfo.Text = str;
-            txtBl_ConfiguratorModeInfo.Foreground = isEditing == r ? Brushes.Red : Brushes.Gray;
+            txtBl_ConfiguratorModeInfo.Text = isEditing == true ? "(Editor mode)" : (isEditing == false ? "(Display mode)" : "");
+            txtBl_ConfiguratorModeInfo.Foreground = isEditing == true ? Brushes.Red : Brushes.Gray;
         }
 
         private void UseNew()
@@ -204,8 +199,7 @@ namespace OneWireTool.Views
                     (ConfigurerView as OneWireTool.Views.ChannelEditor)?.UseNewDev(_gateway.NewDeviceLine1);
                     break;
                 case Firvena.Gateway.OneWire.Modbus.Interpreted.Line.Line2:
-                    OneWireTool.Views.ChannelEditor ce = ConfigurerView as OneWireTool.Views.ChannelEditor;
-                    ce?.UseNewDev(_gateway.NewDeviceLine2);
+                    (ConfigurerView as OneWireTool.Views.ChannelEditor)?.UseNewDev(_gateway.NewDeviceLine2);
                     break;
             }
         }

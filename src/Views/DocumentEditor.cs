@@ -31,10 +31,9 @@ namespace OneWireTool.Views
             MainWindow editor = MainWindow.CreateEditor();
             DisableCommand(editor.MI_Comunication, editor.CommandBindings);
             DisableCommand(editor.MI_FirmwareLoader, editor.CommandBindings);
-            System.Windows.Visibility collapsed = System.Windows.Visibility.Collapsed;
-            editor.Sep_FirmwareLoader.Visibility = collapsed;
-            editor.ConnectionControl.Visibility = collapsed;
-            editor.Communicator = new ModbusRTUCommunicator(App.CurrentApp.SettingsProvider as System.Configuration.ApplicationSettingsBase);
+            editor.Sep_FirmwareLoader.Visibility = System.Windows.Visibility.Collapsed;
+            editor.ConnectionControl.Visibility = System.Windows.Visibility.Collapsed;
+            editor.Communicator = new ModbusRTUCommunicator(App.CurrentApp.SettingsProvider);
             editor.Title += " - Config File Editor";
             return editor;
         }
@@ -79,7 +78,7 @@ namespace OneWireTool.Views
                 foreach (var item in mi.Items)
                 {
                     if (item is System.Windows.Controls.Separator sep)
-                        (sep as System.Windows.UIElement).Visibility = System.Windows.Visibility.Collapsed;
+                        sep.Visibility = System.Windows.Visibility.Collapsed;
                     else
                         DisableCommand(item as System.Windows.Controls.MenuItem, bindings);
                 }

@@ -90,19 +90,17 @@ namespace OneWireTool.Views
 
             public IEnumerable<string> RefreshValues()
             {
-                IInterpretedOneWireModbusGateway gateway = _gateway;
+                this.SWVersion = ConvUtils.VersionToStr(_gateway.SWVersion);
+                this.HWVersion = ConvUtils.VersionToStr(_gateway.HWVersion);
 
-                this.SWVersion = ConvUtils.VersionToStr(gateway.SWVersion);
-                this.HWVersion = ConvUtils.VersionToStr(gateway.HWVersion);
+                this.RS485 = _gateway.RS485.ToString();
+                this.RS232 = _gateway.RS232.ToString();
+                this.USB = _gateway.USB.ToString();
 
-                this.RS485 = gateway.RS485.ToString();
-                this.RS232 = gateway.RS232.ToString();
-                this.USB = gateway.USB.ToString();
+                this.LinesPower = _gateway.LinesPower.ToString();
 
-                this.LinesPower = gateway.LinesPower.ToString(); ;
-
-                this.NewDeviceLine1 = gateway.NewDeviceLine1.ToString();
-                this.NewDeviceLine2 = gateway.NewDeviceLine2.ToString();
+                this.NewDeviceLine1 = _gateway.NewDeviceLine1.ToString();
+                this.NewDeviceLine2 = _gateway.NewDeviceLine2.ToString();
 
                 return new List<string>
                 {
