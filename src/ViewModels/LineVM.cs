@@ -271,7 +271,7 @@ namespace OneWireTool.ViewModels
         }
         public void Cut()
         {
-            IEnumerable<int> channels = OrderByDisplayIndex(SelectedChannelListener.SelectedChannels);
+            List<int> channels = OrderByDisplayIndex(SelectedChannelListener.SelectedChannels);
 
             List<Channel> chLoaded = new List<Channel>();
             foreach (var chNum in channels)
@@ -312,10 +312,9 @@ namespace OneWireTool.ViewModels
             return new ChannelVM(document, chNumber);
         }
 
-        private void DeleteChannels(IEnumerable<int> channels)
+        private void DeleteChannels(List<int> channels)
         {
             List<int> newSelection = new List<int>();
-            channels = channels.ToList();
 
             BackgroundWorker bw = BackgroundWorkerBuilder.CreateWorkerGui(true, true);
 
@@ -327,7 +326,7 @@ namespace OneWireTool.ViewModels
                 try
                 {
                     int progress = 0;
-                    int total = channels.Count();
+                    int total = channels.Count;
 
                     foreach (var ch in channels)
                     {
@@ -400,9 +399,9 @@ namespace OneWireTool.ViewModels
             isBusy = true;
             bw.RunWorkerAsync();
         }
-        private IEnumerable<int> OrderByDisplayIndex(IEnumerable<int> channels)
+        private List<int> OrderByDisplayIndex(IEnumerable<int> channels)
         {
-            return channels.Where(IsChannelWithinBounds).OrderBy(chNum => DataGrid.Items.IndexOf(GetChannelVM(chNum)));
+            return channels.Where(IsChannelWithinBounds).OrderBy(chNum => DataGrid.Items.IndexOf(GetChannelVM(chNum))).ToList();
         }
 
         private IMemento<IInterpretedOneWireModbusGateway> GetChannelMemento(int chNum)
